@@ -45,7 +45,6 @@ static char *block_str(Header *h, const char *s) {
   return h->dataBlock[h->dataBlockCount++] = strdup(s);
 }
 
-#define META(h) ((void *)((char *)(h) + (h)->headerSize))
 #define CONTENTS(h) ((void *)((char *)(h) + (h)->headerSize + (h)->metaSize))
 
 /* The message is the block's address in hex */
