@@ -46,13 +46,13 @@ namespace brameren.gacct {
         log["data_" + i] = purchase[i].data != null ? purchase[i].data : "";
         log["android_signature_" + i] = purchase[i].androidSignature != null ? purchase[i].androidSignature : "";
       }
-      for (int i_1 = 0, count_1 = products.Length; i_1 < count_1; i_1++) {
-        log["id_" + i_1] = products[i_1].id;
-        log["localized_title_" + i_1] = products[i_1].localizedTitle;
-        log["localized_description_" + i_1] = products[i_1].localizedDescription;
-        log["localized_price_" + i_1] = products[i_1].localizedPrice;
-        log["currency_" + i_1] = products[i_1].currency;
-        log["price_" + i_1] = products[i_1].price.ToString();
+      for (int i = 0, count = products.Length; i < count; i++) {
+        log["id_" + i] = products[i].id;
+        log["localized_title_" + i] = products[i].localizedTitle;
+        log["localized_description_" + i] = products[i].localizedDescription;
+        log["localized_price_" + i] = products[i].localizedPrice;
+        log["currency_" + i] = products[i].currency;
+        log["price_" + i] = products[i].price.ToString();
       }
       SendLogKit.PostLog(log, "paymentkit.gacct.csharp.SendVerify");
 
