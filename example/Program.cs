@@ -22,7 +22,7 @@ namespace brameren.Example {
           case "products": PaymentKit.RequestProductDetails(words[1..]); break;
           case "buy": PaymentKit.StartPayment(arg); break;
           case "resume": PaymentKit.ResumePayment(); break;
-          case "useragent": Client.SetUserAgent(line.Trim().Substring(9).Trim()); break;
+          case "useragent": Client.SetUserAgent(line.Trim().Substring(words[0].Length).Trim()); break;
           case "age":
             Client.SendAge(arg, Token(words[2]), int.Parse(words[3]), int.Parse(words[4]), words.Length > 5 ? int.Parse(words[5]) : 1); break;
           case "limit": Client.SendChargeLimit(arg, Token(words[2]), words[3], Array.ConvertAll(words[4..], double.Parse)); break;
